@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Duckify.Tests
+{
+    // A temporary game folder with a bundle and a .cfg, a manager object that the plugins are added
+    // to as the mod loader does, and the level's objects, built with the stand-in engine.
+    internal sealed class Host : IDisposable
+    {
+        public const string DuckBundle = "UnityFS\nassets/duck/duck.mat";
+
+        private readonly TextWriter console = Console.Out;
+        private readonly StringWriter output = new StringWriter();
+        private readonly GameObject manager = new GameObject("Manager");
+        public readonly string Root = Directory.CreateTempSubdirectory().FullName;
+
+        public Host(string bundle = DuckBundle, string cfg = "", string bundleFolder = "BepInEx/plugins")
+        {
+            Console.SetOut(output);
+            Paths.GameRootPath = Root;
+            Write("BepInEx/config/com.alranix.duckify.cfg", cfg);
+            if (bundle != null) Write(bundleFolder + "/duck", bundle);
+            UnityEngine.Object.DontDestroyOnLoad(manager);
+        }
+
+        public string Log => output.ToString();
+
+        public T Load<T>() where T : BaseUnityPlugin => manager.AddComponent<T>();
+
+        public void Unload() => UnityEngine.Object.Destroy(manager);
+
+        // A LevelGenerator whose LevelParent holds a floor with one material and a wall with two.
+        public static LevelGenerator Level()
+        {
+            var level = new GameObject("Level Generator").AddComponent<LevelGenerator>();
+            level.LevelParent = new GameObject("Level");
+            Put<Renderer>("Floor", level.LevelParent, "Concrete");
+            Put<Renderer>("Wall", level.LevelParent, "Brick", "Trim");
+            return level;
+        }
+
+        // A child object with a renderer of type T holding materials of the given names.
+        public static T Put<T>(string name, GameObject parent, params string[] materials) where T : Renderer
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent?.transform;
+            var r = go.AddComponent<T>();
+            r.sharedMaterials = materials.Select(m => new Material { name = m }).ToArray();
+            return r;
+        }
+
+        // An object of the game's kind T spawned with a child renderer, its Awake running last.
+        public static GameObject Spawn<T>(string material) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            Put<Renderer>("Model", go, material);
+            go.AddComponent<T>();
+            return go;
+        }
+
+        public static string Materials(GameObject root) =>
+            string.Join(",", root.GetComponentsInChildren<Renderer>(true).SelectMany(r => r.sharedMaterials).Select(m => m?.name));
+
+        private void Write(string relativePath, string text)
+        {
+            var path = Path.Combine(Root, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+        }
+
+        public void Dispose()
+        {
+            Unload();
+            SceneManager.LoadScene("Empty");
+            Console.SetOut(console);
+            Directory.Delete(Root, true);
+        }
+    }
+}
