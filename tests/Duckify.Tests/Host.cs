@@ -41,28 +41,9 @@ namespace Duckify.Tests
         {
             var level = new GameObject("Level Generator").AddComponent<LevelGenerator>();
             level.LevelParent = new GameObject("Level");
-            Put<Renderer>("Floor", level.LevelParent, "Concrete");
-            Put<Renderer>("Wall", level.LevelParent, "Brick", "Trim");
+            Props.Put<Renderer>("Floor", level.LevelParent, "Concrete");
+            Props.Put<Renderer>("Wall", level.LevelParent, "Brick", "Trim");
             return level;
-        }
-
-        // A child object with a renderer of type T holding materials of the given names.
-        public static T Put<T>(string name, GameObject parent, params string[] materials) where T : Renderer
-        {
-            var go = new GameObject(name);
-            go.transform.parent = parent?.transform;
-            var r = go.AddComponent<T>();
-            r.sharedMaterials = materials.Select(m => new Material { name = m }).ToArray();
-            return r;
-        }
-
-        // An object of the game's kind T spawned with a child renderer, its Awake running last.
-        public static GameObject Spawn<T>(string material) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            Put<Renderer>("Model", go, material);
-            go.AddComponent<T>();
-            return go;
         }
 
         public static string Materials(GameObject root) =>

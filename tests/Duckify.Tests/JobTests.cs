@@ -26,7 +26,7 @@ namespace Duckify.Tests
             host.Load<DuckifyPlugin>();
             SceneManager.LoadScene("Level");
             var level = Host.Level();
-            var enemy = Host.Spawn<Enemy>("Hide");
+            var enemy = Props.Spawn<Enemy>("Enemy", "Hide");
             level.GenerateDone();
             Assert.Contains("[Error : Duckify: One-Shot On Level Build] Duck material not found.", host.Log);
             Assert.Equal("Concrete,Brick,Trim", Host.Materials(level.LevelParent));
@@ -40,7 +40,7 @@ namespace Duckify.Tests
             host.Load<DuckifyPlugin>();
             SceneManager.LoadScene("Level");
             Host.Level().GenerateDone();
-            Assert.Equal("duck", Host.Materials(Host.Spawn<Enemy>("Hide")));
+            Assert.Equal("duck", Host.Materials(Props.Spawn<Enemy>("Enemy", "Hide")));
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace Duckify.Tests
             SceneManager.LoadScene("Level");
             Host.Level().GenerateDone();
             host.Unload();
-            Assert.Equal("Hide", Host.Materials(Host.Spawn<Enemy>("Hide")));
+            Assert.Equal("Hide", Host.Materials(Props.Spawn<Enemy>("Enemy", "Hide")));
         }
 
         [Fact]
