@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Alranix.Duckify;
 using BepInEx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,7 +20,7 @@ namespace Duckify.Tests
         private readonly TextWriter console = Console.Out;
         private readonly StringWriter output = new StringWriter();
         private readonly GameObject manager = new GameObject("Manager");
-        public readonly string Root = Directory.CreateTempSubdirectory().FullName;
+        private readonly string Root = Directory.CreateTempSubdirectory().FullName;
 
         public Host(string bundle = DuckBundle, string cfg = "", string bundleFolder = "BepInEx/plugins")
         {
@@ -35,6 +36,14 @@ namespace Duckify.Tests
         public T Load<T>() where T : BaseUnityPlugin => manager.AddComponent<T>();
 
         public void Unload() => UnityEngine.Object.Destroy(manager);
+
+        // Loads Duckify as the mod loader does, then the level scene, and builds the level.
+        public LevelGenerator LoadDuckifyAndLevel()
+        {
+            Load<DuckifyPlugin>();
+            SceneManager.LoadScene("Level");
+            return Level();
+        }
 
         // A LevelGenerator whose LevelParent holds a floor with one material and a wall with two.
         public static LevelGenerator Level()

@@ -11,9 +11,7 @@ namespace Duckify.Tests
         public void LevelGetsDuckInEverySlotOnceGenerated()
         {
             using var host = new Host();
-            host.Load<DuckifyPlugin>();
-            SceneManager.LoadScene("Level");
-            var level = Host.Level();
+            var level = host.LoadDuckifyAndLevel();
             level.GenerateDone();
             Assert.Contains("Duckify initialized. Source: Material 'Duck'", host.Log);
             Assert.Equal("duck,duck,duck", Host.Materials(level.LevelParent));
@@ -23,9 +21,7 @@ namespace Duckify.Tests
         public void MissingBundleLeavesPluginInert()
         {
             using var host = new Host(bundle: null);
-            host.Load<DuckifyPlugin>();
-            SceneManager.LoadScene("Level");
-            var level = Host.Level();
+            var level = host.LoadDuckifyAndLevel();
             var enemy = Props.Spawn<Enemy>("Enemy", "Hide");
             level.GenerateDone();
             Assert.Contains("[Error : Duckify: One-Shot On Level Build] Duck material not found.", host.Log);
@@ -37,9 +33,7 @@ namespace Duckify.Tests
         public void EnemySpawnedAfterGenerationGetsDuckFromItsAwake()
         {
             using var host = new Host();
-            host.Load<DuckifyPlugin>();
-            SceneManager.LoadScene("Level");
-            Host.Level().GenerateDone();
+            host.LoadDuckifyAndLevel().GenerateDone();
             Assert.Equal("duck", Host.Materials(Props.Spawn<Enemy>("Enemy", "Hide")));
         }
 
@@ -60,9 +54,7 @@ namespace Duckify.Tests
         public void DestroyedPluginRemovesItsPatches()
         {
             using var host = new Host();
-            host.Load<DuckifyPlugin>();
-            SceneManager.LoadScene("Level");
-            Host.Level().GenerateDone();
+            host.LoadDuckifyAndLevel().GenerateDone();
             host.Unload();
             Assert.Equal("Hide", Host.Materials(Props.Spawn<Enemy>("Enemy", "Hide")));
         }
