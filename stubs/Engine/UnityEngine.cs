@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -35,14 +35,8 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) => ((GameObject)target).scene = SceneManager.dontDestroyOnLoad;
 
         // Runs a message such as Awake, public or private, as the engine does.
-        internal static void SendMessage(Component target, string message)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, Type.EmptyTypes);
-                if (m != null) { m.Invoke(target, null); return; }
-            }
-        }
+        internal static void SendMessage(Component target, string message) =>
+            target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(target, null);
     }
 
     public sealed class GameObject : Object
