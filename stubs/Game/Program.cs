@@ -28,14 +28,14 @@ Props.Put<ParticleSystemRenderer>("Dust", level.LevelParent, "Smoke");
 Props.Put<SpriteRenderer>("Poster", level.LevelParent, "Paper");
 Props.Put<Renderer>("Hologram", level.LevelParent, "Glow").gameObject.layer = OverlayLayer;
 
-var mainCamera = InLevel("Main Camera").AddComponent<Camera>();
+var mainCamera = Props.Child("Main Camera", level.LevelParent).AddComponent<Camera>();
 mainCamera.cullingMask = ~(1 << OverlayLayer);
 Props.Put<Renderer>("Flashlight", mainCamera.gameObject, "Lens");
-var overlayCamera = InLevel("Overlay Camera").AddComponent<Camera>();
+var overlayCamera = Props.Child("Overlay Camera", level.LevelParent).AddComponent<Camera>();
 overlayCamera.depth = 1;
 overlayCamera.cullingMask = 1 << OverlayLayer;
-Props.Put<Renderer>("Health Bar", InLevel("Canvas").AddComponent<Canvas>().gameObject, "Panel");
-var player = InLevel("Player");
+Props.Put<Renderer>("Health Bar", Props.Child("Canvas", level.LevelParent).AddComponent<Canvas>().gameObject, "Panel");
+var player = Props.Child("Player", level.LevelParent);
 player.tag = "Player";
 player.AddComponent<PlayerAvatar>();
 Props.Put<Renderer>("Body", player, "Suit");
@@ -50,13 +50,5 @@ foreach (var r in Object.FindObjectsOfType<Renderer>(true))
     Console.WriteLine($"{PathOf(r.gameObject.transform)}: {string.Join(", ", r.sharedMaterials.Select(m => m.name))}");
 
 Object.Destroy(manager);
-
-// An empty object under the level's parent.
-GameObject InLevel(string name)
-{
-    var go = new GameObject(name);
-    go.transform.parent = level.LevelParent.transform;
-    return go;
-}
 
 static string PathOf(Transform t) => t.parent == null ? t.gameObject.name : PathOf(t.parent) + "/" + t.gameObject.name;

@@ -5,12 +5,18 @@ using UnityEngine;
 
 public static class Props
 {
-    // A child object with a renderer of type T holding new materials of the given names.
-    public static T Put<T>(string name, GameObject parent, params string[] materials) where T : Renderer
+    // An empty object under parent.
+    public static GameObject Child(string name, GameObject parent)
     {
         var go = new GameObject(name);
         go.transform.parent = parent.transform;
-        var r = go.AddComponent<T>();
+        return go;
+    }
+
+    // A child object with a renderer of type T holding new materials of the given names.
+    public static T Put<T>(string name, GameObject parent, params string[] materials) where T : Renderer
+    {
+        var r = Child(name, parent).AddComponent<T>();
         r.sharedMaterials = materials.Select(m => new Material { name = m }).ToArray();
         return r;
     }

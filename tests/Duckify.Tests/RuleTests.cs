@@ -117,8 +117,7 @@ namespace Duckify.Tests
 
         private static GameObject Under<T>(GameObject parent) where T : Component
         {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.parent = parent.transform;
+            var go = Props.Child(typeof(T).Name, parent);
             go.AddComponent<T>();
             return go;
         }
