@@ -20,10 +20,7 @@ var plugins = new[] { typeof(Alranix.Duckify.DuckifyPlugin), typeof(DUckTextures
 foreach (var plugin in plugins) manager.AddComponent(plugin);
 
 SceneManager.LoadScene("Level");
-var level = new GameObject("Level Generator").AddComponent<LevelGenerator>();
-level.LevelParent = new GameObject("Level");
-Props.Put<Renderer>("Floor", level.LevelParent, "Concrete");
-Props.Put<Renderer>("Wall", level.LevelParent, "Brick", "Trim");
+var level = Props.Level();
 Props.Put<ParticleSystemRenderer>("Dust", level.LevelParent, "Smoke");
 Props.Put<SpriteRenderer>("Poster", level.LevelParent, "Paper");
 Props.Put<Renderer>("Hologram", level.LevelParent, "Glow").gameObject.layer = OverlayLayer;

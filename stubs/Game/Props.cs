@@ -5,6 +5,16 @@ using UnityEngine;
 
 public static class Props
 {
+    // A LevelGenerator whose LevelParent holds a floor with one material and a wall with two.
+    public static LevelGenerator Level()
+    {
+        var level = new GameObject("Level Generator").AddComponent<LevelGenerator>();
+        level.LevelParent = new GameObject("Level");
+        Put<Renderer>("Floor", level.LevelParent, "Concrete");
+        Put<Renderer>("Wall", level.LevelParent, "Brick", "Trim");
+        return level;
+    }
+
     // An empty object under parent.
     public static GameObject Child(string name, GameObject parent)
     {

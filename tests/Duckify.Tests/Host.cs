@@ -20,12 +20,12 @@ namespace Duckify.Tests
         private readonly TextWriter console = Console.Out;
         private readonly StringWriter output = new StringWriter();
         private readonly GameObject manager = new GameObject("Manager");
-        private readonly string Root = Directory.CreateTempSubdirectory().FullName;
+        private readonly string root = Directory.CreateTempSubdirectory().FullName;
 
         public Host(string bundle = DuckBundle, string cfg = "", string bundleFolder = "BepInEx/plugins")
         {
             Console.SetOut(output);
-            Paths.GameRootPath = Root;
+            Paths.GameRootPath = root;
             Write("BepInEx/config/com.alranix.duckify.cfg", cfg);
             if (bundle != null) Write(bundleFolder + "/duck", bundle);
             UnityEngine.Object.DontDestroyOnLoad(manager);
@@ -42,17 +42,7 @@ namespace Duckify.Tests
         {
             Load<DuckifyPlugin>();
             SceneManager.LoadScene("Level");
-            return Level();
-        }
-
-        // A LevelGenerator whose LevelParent holds a floor with one material and a wall with two.
-        public static LevelGenerator Level()
-        {
-            var level = new GameObject("Level Generator").AddComponent<LevelGenerator>();
-            level.LevelParent = new GameObject("Level");
-            Props.Put<Renderer>("Floor", level.LevelParent, "Concrete");
-            Props.Put<Renderer>("Wall", level.LevelParent, "Brick", "Trim");
-            return level;
+            return Props.Level();
         }
 
         public static string Materials(GameObject root) =>
@@ -60,7 +50,7 @@ namespace Duckify.Tests
 
         private void Write(string relativePath, string text)
         {
-            var path = Path.Combine(Root, relativePath);
+            var path = Path.Combine(root, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
         }
@@ -70,7 +60,7 @@ namespace Duckify.Tests
             Unload();
             SceneManager.LoadScene("Empty");
             Console.SetOut(console);
-            Directory.Delete(Root, true);
+            Directory.Delete(root, true);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Duckify.Tests
         {
             using var host = new Host();
             SceneManager.LoadScene("Level");
-            var level = Host.Level();
+            var level = Props.Level();
             level.GenerateDone();
             host.Load<DuckifyPlugin>();
             Assert.Equal("Concrete,Brick,Trim", Host.Materials(level.LevelParent));
