@@ -126,7 +126,7 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public static Camera[] allCameras => GameObject.live.SelectMany(g => g.components.OfType<Camera>()).Where(c => c.enabled).ToArray();
+        public static Camera[] allCameras => FindObjectsOfType<Camera>(true).Where(c => c.enabled).ToArray();
         public float depth { get; set; }
         public int cullingMask { get; set; } = ~0;
     }
